@@ -99,7 +99,7 @@ public static class FullscreenWindow
                 int style = GetWindowLong(window, -16);
                 // Clears the caption and frame bits of the standard window style and sets the
                 // popup bit, which removes the border.
-                SetWindowLong(window, -16, style & ~0x00CF0000 | int.MinValue);
+                SetWindowLong(window, -16, style & ~0x00CF0000 | unchecked((int)0x80000000));
                 SetWindowLong(window, -20, GetWindowLong(window, -20) & unchecked((int)0xFFFFFCFE));
                 // The style changes are applied together with the move and resize in this call.
                 if (!SetWindowPos(window, IntPtr.Zero, monitor.X, monitor.Y,
